@@ -3,7 +3,8 @@
  * and applies all Harmony patches in the assembly. The settings are public static entries, so the
  * patch classes read their Value directly when they apply a change. Settings that scale stored
  * block values rerun the matching manager's DoPatch when they change. The homing and muzzle
- * velocity settings have no handler, because the projectile patch reads them on every shot.
+ * velocity settings have no handler, because the projectile patch reads them on every shot, and
+ * neither have the seeking projectile settings, which the spawn postfix reads on every spawn.
  */
 using System.Linq;
 using BepInEx;
@@ -38,6 +39,9 @@ namespace TerraTech
 		public static ConfigEntry<float> shootingSpeedMultiplier;
 		public static ConfigEntry<float> muzzleVelocityMultiplier;
 		public static ConfigEntry<bool> allProjectilesHoming;
+		public static ConfigEntry<float> seekingProjectileVisionConeAngleMultiplier;
+		public static ConfigEntry<float> seekingProjectileVisionRangeMultiplier;
+		public static ConfigEntry<float> seekingProjectileTurningSpeedMultiplier;
 
 		public static ConfigEntry<float> magnetStrenghtMultiplier;
 		public static ConfigEntry<float> magnetRadiusMultiplier;
@@ -73,6 +77,10 @@ namespace TerraTech
 			shootingSpeedMultiplier = Config.Bind("Weapons", "Shooting Speed Multiplier", 1f, new ConfigDescription("Shooting Speed Multiplier", new AcceptableValueRange<float>(0.5f, 8f)));
 			// No change handler is attached; the Fire prefix reads this Value on each shot.
 			muzzleVelocityMultiplier = Config.Bind("Weapons", "Muzzle Velocity Multiplier", 1f, new ConfigDescription("Muzzle Velocity Multiplier", new AcceptableValueRange<float>(1f, 32f)));
+			// These have no change handler either; the OnSpawn postfix reads them on each spawn.
+			seekingProjectileVisionConeAngleMultiplier = Config.Bind("Weapons", "Seeking Projectile Vision Cone Angle Multiplier", 1f, new ConfigDescription("Seeking Projectile Vision Cone Angle Multiplier", new AcceptableValueRange<float>(1f, 32f)));
+			seekingProjectileVisionRangeMultiplier = Config.Bind("Weapons", "Seeking Projectile Vision Range Multiplier", 1f, new ConfigDescription("Seeking Projectile Vision Range Multiplier", new AcceptableValueRange<float>(1f, 32f)));
+			seekingProjectileTurningSpeedMultiplier = Config.Bind("Weapons", "Seeking Projectile Turning Speed Multiplier", 1f, new ConfigDescription("Seeking Projectile Turning Speed Multiplier", new AcceptableValueRange<float>(1f, 32f)));
 
 			magnetStrenghtMultiplier = Config.Bind("Attractors", "Magnet Strength Multiplier", 1f, new ConfigDescription("Magnet Strength Multiplier", new AcceptableValueRange<float>(1f ,16f)));
 			magnetRadiusMultiplier = Config.Bind("Attractors", "Magnet Radius Multiplier", 1f, new ConfigDescription("Magnet Radius Multiplier", new AcceptableValueRange<float>(1f, 16f)));
@@ -117,7 +125,8 @@ namespace TerraTech
 			minerMiningSpeed.SettingChanged += (sender, args) => MinerPropertiesManager.DoPatch();
 
 			// PatchAll below picks up every HarmonyPatch-annotated class in this assembly,
-			// including the managers' OnAttached and OnDetaching prefixes and the Fire prefix.
+			// including the managers' OnAttached and OnDetaching prefixes, the Fire prefix and the
+			// OnSpawn postfix.
 			Logger.LogInfo("Cyka mod loaded");
 			
 			// Enable harmony logging.
