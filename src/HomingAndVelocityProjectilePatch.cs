@@ -27,7 +27,7 @@ namespace TerraTech
 				velocities.Add(fireData, fireData.m_MuzzleVelocity);
 				fireData.m_MuzzleVelocity *= Main.muzzleVelocityMultiplier.Value;
 			}
-			else if (velocities[fireData] != fireData.m_MuzzleVelocity * Main.muzzleVelocityMultiplier.Value)
+			else if (velocities[fireData] * Main.muzzleVelocityMultiplier.Value != fireData.m_MuzzleVelocity)
 			{
 				fireData.m_MuzzleVelocity = velocities[fireData] * Main.muzzleVelocityMultiplier.Value;
 			}
