@@ -18,21 +18,17 @@ namespace TerraTech
             /// </summary>
             private static void Postfix(SeekingProjectile __instance) {
                 System.Console.WriteLine("SeekingProjectile created");
-                float newM_VisionConeAngle = Main.seekingProjectileVisionConeAngleMultiplier.Value * GetField(__instance, "m_VisionConeAngle");
-                SetField(__instance, "m_VisionConeAngle", newM_VisionConeAngle);
-                float newM_VisionRange = Main.seekingProjectileVisionRangeMultiplier.Value * GetField(__instance, "m_VisionRange");
-                SetField(__instance, "m_VisionRange", newM_VisionRange);
-                float newM_TurnSpeed = Main.seekingProjectileTurningSpeedMultiplier.Value * GetField(__instance, "m_TurnSpeed");
-                SetField(__instance, "m_TurnSpeed", newM_TurnSpeed);                
+                SetField(__instance, "m_VisionConeAngle", Main.seekingProjectileVisionConeAngleMultiplier.Value * GetField(__instance, "m_VisionConeAngle"));
+                SetField(__instance, "m_VisionRange", Main.seekingProjectileVisionRangeMultiplier.Value * GetField(__instance, "m_VisionRange"));
+                SetField(__instance, "m_TurnSpeed", Main.seekingProjectileTurningSpeedMultiplier.Value * GetField(__instance, "m_TurnSpeed"));
             }
         }
 
         private static float GetField(SeekingProjectile seekingProjectile, string field)
         {
-            float? value = Traverse.Create(seekingProjectile).Field(field).GetValue() as float?;
             // A value that is not a float makes the as cast null, so 0 is returned and 0 gets
             // written back.
-            return value.HasValue ? value.Value : 0f;
+            return Traverse.Create(seekingProjectile).Field(field).GetValue() as float? ?? 0f;
         }
 
         private static void SetField(SeekingProjectile seekingProjectile, string field, float value)
